@@ -1,0 +1,7 @@
+namespace SolreTec.Plinko
+{
+    public class OutUIPool : ObjectPool<OutUIHint>
+    {
+
+    }
+}
