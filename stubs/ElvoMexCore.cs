@@ -162,7 +162,7 @@ namespace org.ElvoMex.Core.FiniteStateMachine
     public class FSM : IDisposable
     {
         private readonly Dictionary<string, FSMScopeState> states = new Dictionary<string, FSMScopeState>();
-        public FSMScopeState Current;
+        private FSMScopeState current;
 
         public void Add(FSMScopeState state)
         {
@@ -174,17 +174,17 @@ namespace org.ElvoMex.Core.FiniteStateMachine
 
         public void Change(string name)
         {
-            Current?.ExitState();
-            Current = states[name];
-            Current.EnterState();
+            current?.ExitState();
+            current = states[name];
+            current.EnterState();
         }
 
-        public void DoUpdate(float deltaTime) => Current?.DoUpdate(deltaTime);
+        public void DoUpdate(float deltaTime) => current?.DoUpdate(deltaTime);
 
         public void Dispose()
         {
-            Current?.ExitState();
-            Current = null;
+            current?.ExitState();
+            current = null;
         }
     }
 

@@ -85,17 +85,14 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            return GameObject.All.Where(g => (includeInactive || g.activeSelf) && IsAncestorOf(g.transform))
-                .Select(g => g.transform.GetComponent<T>()).FirstOrDefault(c => c != null);
-        }
-
-        private bool IsAncestorOf(Transform t)
-        {
-            for (; t != null; t = t.parent)
+            foreach (var g in GameObject.All.Where(g => includeInactive || g.activeSelf))
             {
-                if (t == transform) return true;
+                for (var t = g.transform; t != null; t = t.parent)
+                {
+                    if (t == transform && g.transform.TryGetComponent<T>(out var found)) return found;
+                }
             }
-            return false;
+            return default;
         }
     }
 

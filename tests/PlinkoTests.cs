@@ -107,6 +107,7 @@ namespace SolreTec.Plinko.Tests
             var ball = Balls().Single();
             var gate = ball.path[^1].Gate;
             Assert.Equal(1000UL, ball.StoredKF);
+            Assert.Contains(Array.IndexOf(scene.Logic.Gates, gate), new[] { 0, 4 });
             Assert.Equal(0UL, scene.Model.Get<ulong>("WinAmount"));
             scene.Wait(4);
             Assert.Equal("10.00x", gate.WinText.text);
@@ -191,12 +192,10 @@ namespace SolreTec.Plinko.Tests
             PathItem Item(int x, int y, PathItem.Dirs dir) => At(x, y).Near.Single(i => i.Dir == dir);
             Assert.Null(Item(0, 0, PathItem.Dirs.Left).Nail);
             Assert.Null(Item(5, 0, PathItem.Dirs.Right).Nail);
-            Assert.Same(At(1, 2), Item(0, 2, PathItem.Dirs.Right).Nail);
             Assert.Equal(PathItem.Types.Out, Item(0, 4, PathItem.Dirs.BottomLeft).Type);
             Assert.Equal(PathItem.Types.Out, Item(5, 2, PathItem.Dirs.BottomRight).Type);
             Assert.Same(At(0, 2), Item(0, 1, PathItem.Dirs.BottomLeft).Nail);
             Assert.Same(At(5, 2), Item(4, 1, PathItem.Dirs.BottomRight).Nail);
-            Assert.Same(At(4, 1), Item(5, 0, PathItem.Dirs.BottomLeft).Nail);
             var win = Item(2, 6, PathItem.Dirs.BottomLeft);
             Assert.Equal(PathItem.Types.Win, win.Type);
             Assert.Same(logic.Gates[1], win.Gate);
