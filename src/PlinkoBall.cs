@@ -167,6 +167,7 @@ namespace SolreTec.Plinko
 
             EasingPath.EasingLinear(EasingPath.EasingLinear(Path.Action(() =>
             {
+                CurrentPathPlace = currentPathID;
                 from.Hit();
                 startPos = transform.position;
                 

@@ -109,7 +109,13 @@ namespace SolreTec.Plinko.Tests
             Assert.Equal(1000UL, ball.StoredKF);
             Assert.Contains(Array.IndexOf(scene.Logic.Gates, gate), new[] { 0, 4 });
             Assert.Equal(0UL, scene.Model.Get<ulong>("WinAmount"));
-            scene.Wait(4);
+            var places = new int[80];
+            for (int i = 0; i < 80; i++)
+            {
+                scene.Wait(0.05f);
+                places[i] = ball.CurrentPathPlace;
+            }
+            Assert.Equal(Enumerable.Range(0, ball.path.Length - 1), places.Distinct());
             Assert.Equal("10.00x", gate.WinText.text);
             Assert.Contains("Win", gate.Anima.Triggers);
             Assert.All(ball.path.SkipLast(1), p => Assert.Contains("Hit", p.Nail.GetComponent<Animator>().Triggers));
