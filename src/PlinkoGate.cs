@@ -84,15 +84,13 @@ namespace SolreTec.Plinko
             ChangeKF(IncomingBalls[0].StoredKF);
         }
 
-        private ulong oldVal;
         public void ChangeKF(ulong newVal)
         {
             if(newVal == DisplayKF) { WinText.text = $"{DisplayKF*0.01:F2}x"; return; }
             
 
             Path?.StopPath();
-            oldVal = DisplayKF;
-            Path = EasingPath.EasingLinear(CPath.Create(), 0.3f, oldVal, newVal, t =>
+            Path = EasingPath.EasingLinear(CPath.Create(), 0.3f, DisplayKF, newVal, t =>
             {
                 DisplayKF = (ulong)t;
                 WinText.text = $"{DisplayKF*0.01:F2}x";
